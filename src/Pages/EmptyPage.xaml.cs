@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace MelreRio.Pages
+{
+    public partial class EmptyPage : ContentPage
+    {
+
+        public EmptyPage()
+        {
+            // Hides the bar when this page is pushed onto a NavigationPage.
+            NavigationPage.SetHasNavigationBar(this, false);
+        }
+    }
+}
