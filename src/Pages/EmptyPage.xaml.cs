@@ -7,6 +7,7 @@ namespace MelreRio.Pages
 
         public EmptyPage()
         {
+            InitializeComponent();
             // Hides the bar when this page is pushed onto a NavigationPage.
             NavigationPage.SetHasNavigationBar(this, false);
         }

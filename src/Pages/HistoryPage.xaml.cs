@@ -1,10 +1,7 @@
 using FreshMvvm;
-using MelreRio.Controls;
-using MelreRio.Enums;
 using MelreRio.Models;
 using MelreRio.PageModels;
 using MelreRio.Services;
-using MelreRio.Utils;
 using MelreRio.ViewModels;
 using System;
 using System.Collections.Generic;
