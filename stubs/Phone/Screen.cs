@@ -69,6 +69,10 @@ namespace Phone
             return targets.Count;
         }
 
+        /// A span in one of the app's signal colours carries its name, as the eye would see it.
+        static string Colour(Color c) =>
+            c == MelreRio.Utils.DalsariaGreen ? "{green}" : c == MelreRio.Utils.DalsariaRed ? "{red}" : c == MelreRio.Utils.DalsariaOrange ? "{orange}" : "";
+
         static string OneLine(string s) => s?.Replace("\r", "").Replace("\n", " ").Trim() ?? "";
 
         string Name(Element e)
@@ -109,7 +113,7 @@ namespace Phone
                             var spanTap = span.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
                             if (spanTap != null && !inRow)
                                 text += " [" + Add(span.Text, false, () => spanTap.SendTapped(label)) + "] " + span.Text + " ";
-                            else text += span.Text;
+                            else text += span.Text + Colour(span.ForegroundColor);
                         }
                         AddText(lines, text);
                     }

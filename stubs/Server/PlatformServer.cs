@@ -48,9 +48,6 @@ namespace Server
         // ---- Read-only views for tests ----
         public IReadOnlyDictionary<string, string> Devices { get { lock (gate) return new Dictionary<string, string>(devices); } }
         public double Krl(string email) { lock (gate) return Find(email).KrlTotal; }
-        public double StrategyKrl(string strategyId) { lock (gate) return data.Accounts.SelectMany(a => a.Strategies).First(s => s.Id == strategyId).Krl; }
-        public IReadOnlyList<string> RunningIds(string email) { lock (gate) return Find(email).Strategies.Where(s => s.IsRunning).Select(s => s.Id).ToList(); }
-        public IReadOnlyList<string> PastIds(string email) { lock (gate) return Find(email).Strategies.Where(s => !s.IsRunning).Select(s => s.Id).ToList(); }
 
         Account Find(string email) =>
             data.Accounts.FirstOrDefault(a => string.Equals(a.Email, email, StringComparison.OrdinalIgnoreCase));
@@ -163,6 +160,8 @@ namespace Server
                         strat.EndDate = new DateTime(now.Ticks - now.Ticks % TimeSpan.TicksPerSecond, DateTimeKind.Utc);
                         strat.Status = "stopped";
                         strat.Performance = strat.Profit();
+                        me.KrlTotal += strat.Krl;
+                        strat.Krl = 0;
                     }
                     return (200, Empty);
                 case "POST refill":

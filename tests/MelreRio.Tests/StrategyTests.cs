@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -54,6 +55,28 @@ namespace MelreRio.Tests
                 var oldestFirst = screens[13];
                 Assert.True(oldestFirst.IndexOf("Strategy started") < oldestFirst.IndexOf("Waiting for signal"));
             }
+        }
+
+        [Fact]
+        public void GainsAreColouredAgainstHolding()
+        {
+            using (var session = new Session())
+            {
+                var screens = Session.Screens(session.Run(Alice("tap Alpha Scalper", "answer No", "tap Back", "tap Slow Wave", "tap Back", "tap Litecoin Sprint")));
+                Assert.Contains("0.008{green} BTC | 0.01268{green} BTC", screens[6]);
+                Assert.Contains("0.0175{green} BTC | 0.01181475{orange} BTC", screens[8]);
+                Assert.Contains("-0.0023{red} BTC | -0.0034132{red} BTC", screens[10]);
+            }
+        }
+
+        [Fact]
+        public void SignificantDigitsRoundWithoutAnExponent()
+        {
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            Assert.Equal("0.0001235", 0.000123456.ToSignificantDigits(4));
+            Assert.Equal("123500", 123456.0.ToSignificantDigits(4));
+            Assert.Equal("-0.0034132", (-0.00341320001).ToSignificantDigits(5));
+            Assert.Equal("0", 0.0.ToSignificantDigits(4));
         }
 
         [Fact]
