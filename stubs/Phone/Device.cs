@@ -4,7 +4,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Net.Http;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
@@ -82,10 +81,7 @@ namespace Phone
         public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) =>
             size switch { NamedSize.Micro => 10, NamedSize.Small => 12, NamedSize.Large => 20, NamedSize.Title => 24, NamedSize.Header => 22, _ => 14 };
         public Color GetNamedColor(string name) => Color.Default;
-        public async Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
-        {
-            try { return await new HttpClient().GetStreamAsync(uri, cancellationToken); } catch { return null; }
-        }
+        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => Task.FromResult<Stream>(null);
         public IIsolatedStorageFile GetUserStoreForApplication() => new Store();
         public void OpenUriAction(Uri uri) => record("Opened " + uri);
         public void StartTimer(TimeSpan interval, Func<bool> callback)
@@ -150,7 +146,7 @@ namespace Phone
         {
             using (var bitmap = new SKBitmap(720, 1280))
             {
-                bitmap.Erase(SKColors.White);
+                bitmap.Erase(SKColors.Black);
                 using (var image = SKImage.FromBitmap(bitmap))
                 using (var data = image.Encode(SKEncodedImageFormat.Png, 100))
                     return Task.FromResult(data.ToArray());
@@ -167,13 +163,9 @@ namespace Phone
         public async Task<int> Share(string subject, string message, ImageSource image)
         {
             var path = Path.Combine(DataFolder(), "shared-" + (++count) + ".png");
-            if (image is StreamImageSource s)
-                using (var stream = await s.Stream(CancellationToken.None))
-                using (var file = File.Create(path))
-                    await stream.CopyToAsync(file);
-            else if (image is FileImageSource f)
-                File.Copy(f.File, path, true);
-            else path = "(no image)";
+            using (var stream = await ((StreamImageSource)image).Stream(CancellationToken.None))
+            using (var file = File.Create(path))
+                await stream.CopyToAsync(file);
             record("Shared: " + subject + " | " + message?.Replace("\n", " ") + " | " + path);
             return 1;
         }

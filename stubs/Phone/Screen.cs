@@ -80,7 +80,6 @@ namespace Phone
             if (names.TryGetValue(e, out var name)) return name;
             if (!string.IsNullOrEmpty(e.StyleId)) return e.StyleId;
             if (e is Image i && i.Source is FileImageSource f && !string.IsNullOrEmpty(f.File)) return f.File;
-            if (e is ImageButton ib && ib.Source is FileImageSource fb && !string.IsNullOrEmpty(fb.File)) return fb.File;
             return e.GetType().Name;
         }
 
@@ -135,10 +134,6 @@ namespace Phone
                     else lines.Add("[" + Add(text.Trim('<', '>'), false, () => { if (button.IsEnabled) button.SendClicked(); else Record(text + " is disabled"); }) + "] " + text + mark);
                     return;
                 }
-                case ImageButton ib:
-                    if (inRow) lines.Add("<" + Name(ib) + ">");
-                    else lines.Add("[" + Add(Name(ib), false, () => ib.SendClicked()) + "] <" + Name(ib) + ">");
-                    return;
                 case Image image:
                     if (image.Source is UriImageSource uri) lines.Add("(image " + uri.Uri + ")");
                     return;
@@ -181,7 +176,6 @@ namespace Phone
         List<string> RenderTemplate(DataTemplate template, object item, Element list)
         {
             var lines = new List<string>();
-            if (template is DataTemplateSelector selector) template = selector.SelectTemplate(item, list);
             var content = template?.CreateContent();
             if (content == null) { AddText(lines, item?.ToString()); return lines; }
             var cell = content as Element;

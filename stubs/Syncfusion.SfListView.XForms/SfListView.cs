@@ -29,7 +29,6 @@ namespace Syncfusion.ListView.XForms
     public class ItemSelectionChangedEventArgs : EventArgs
     {
         public IList<object> AddedItems { get; set; }
-        public IList<object> RemovedItems { get; set; }
     }
 
     public class SfListView : View
@@ -70,25 +69,10 @@ namespace Syncfusion.ListView.XForms
             ItemTapped?.Invoke(this, new ItemTappedEventArgs { ItemType = header ? ItemType.GroupHeader : ItemType.Record, ItemData = displayItem });
             if (header || SelectionMode == SelectionMode.None)
                 return;
-            var added = new List<object>();
-            var removed = new List<object>();
-            if (SelectionMode == SelectionMode.Multiple && SelectedItems.Contains(displayItem))
-            {
-                SelectedItems.Remove(displayItem);
-                removed.Add(displayItem);
-            }
-            else
-            {
-                if (SelectionMode == SelectionMode.Single)
-                {
-                    removed.AddRange(SelectedItems);
-                    SelectedItems.Clear();
-                }
-                SelectedItems.Add(displayItem);
-                added.Add(displayItem);
-                SelectedItem = displayItem;
-            }
-            SelectionChanged?.Invoke(this, new ItemSelectionChangedEventArgs { AddedItems = added, RemovedItems = removed });
+            SelectedItems.Clear();
+            SelectedItems.Add(displayItem);
+            SelectedItem = displayItem;
+            SelectionChanged?.Invoke(this, new ItemSelectionChangedEventArgs { AddedItems = new List<object> { displayItem } });
         }
 
         public double QueryItemSizeOf(int index)
@@ -141,7 +125,6 @@ namespace Syncfusion.DataSource
 
         public ObservableCollection<GroupDescriptor> GroupDescriptors { get; } = new ObservableCollection<GroupDescriptor>();
         public IList<object> Items { get; private set; } = new List<object>();
-        public IList<GroupResult> Groups { get; private set; } = new List<GroupResult>();
         public IList<object> DisplayItems { get; private set; } = new List<object>();
 
         void OnSourceChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) => Refresh();
@@ -194,7 +177,6 @@ namespace Syncfusion.DataSource
                 }
             }
             Items = items;
-            Groups = groups;
             DisplayItems = display;
         }
     }
