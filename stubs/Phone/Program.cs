@@ -1,13 +1,10 @@
 // The stand-in phone (host and renderers) for running the app without a device: the host, its commands and Main.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using MelreRio.Services;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -35,7 +32,6 @@ namespace Phone
     /// Hosts the app in this process; the thread calling Start and Do is the phone's main thread.
     public partial class Phone
     {
-        static Phone current;
         readonly string serverUrl;
         readonly MainLoop loop = new MainLoop();
         readonly List<string> events = new List<string>();
@@ -53,14 +49,6 @@ namespace Phone
 
         public string Start() => OnMain(() =>
         {
-            if (current != null)
-            {
-                // A phone started before in this process: forget its app's subscriptions and popups.
-                var subscriptions = typeof(MessagingCenter).GetField("_subscriptions", BindingFlags.Instance | BindingFlags.NonPublic);
-                ((IDictionary)subscriptions.GetValue(MessagingCenter.Instance)).Clear();
-                while (PopupNavigation.Instance.PopupStack.Count > 0) PopupNavigation.Instance.PopAsync();
-            }
-            current = this;
             Device.PlatformServices = new PlatformServices(loop, Record);
             Device.Info = new PhoneInfo();
             Device.SetIdiom(TargetIdiom.Phone);
