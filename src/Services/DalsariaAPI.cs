@@ -66,18 +66,25 @@ namespace MelreRio.Services
         }
 
         /// <summary>
-        /// Reads the answer of an authenticated call. No answer or a server fault sends "Error", a
-        /// refused token "BadToken" then "LoginFailed", any other refusal the given message; all
-        /// of them give null.
+        /// Tells the pages "Error" when the server gave no answer or failed.
+        /// </summary>
+        bool failed(HttpResponseMessage response)
+        {
+            if (response != null && (int)response.StatusCode < 500)
+                return false;
+            send("Error");
+            return true;
+        }
+
+        /// <summary>
+        /// Reads the answer of an authenticated call. A failure, a refused token ("BadToken" then
+        /// "LoginFailed") or any other refusal (the given message) gives null.
         /// </summary>
         async Task<JToken> call(HttpMethod method, string path, object body = null, string refusal = null)
         {
             var response = await request(method, path, body);
-            if (response == null || (int)response.StatusCode >= 500)
-            {
-                send("Error");
+            if (failed(response))
                 return null;
-            }
             if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
                 send("BadToken");
@@ -101,11 +108,8 @@ namespace MelreRio.Services
         public async void authLogin(string email, string password, string twoFa)
         {
             var response = await request(HttpMethod.Post, "login", new { email, password, code = twoFa });
-            if (response == null || (int)response.StatusCode >= 500)
-            {
-                send("Error");
+            if (failed(response))
                 return;
-            }
             if (!response.IsSuccessStatusCode)
             {
                 send("LoginFailed");
@@ -139,11 +143,9 @@ namespace MelreRio.Services
         public async void register(string username, string email, string password)
         {
             var response = await request(HttpMethod.Post, "register", new { username, email, password });
-            if (response == null || (int)response.StatusCode >= 500)
-            {
-                send("Error");
-            }
-            else if (response.IsSuccessStatusCode)
+            if (failed(response))
+                return;
+            if (response.IsSuccessStatusCode)
             {
                 send("Register");
             }
