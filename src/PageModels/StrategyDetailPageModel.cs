@@ -107,6 +107,11 @@ namespace MelreRio.PageModels
 						if (isSharing == false)
 						{
 							isSharing = true;
+							// The captions show only while sharing, so the screenshot carries them.
+							PropertyHasChanged("ScreenshotSuperTitleLeft");
+							PropertyHasChanged("ScreenshotSuperTitleRight");
+							try
+							{
 							_shareButtonEnabled = false;
 							// Turns the flag back on after 4 seconds whatever the share does. The
 							// field is set directly, so no change notification is raised.
@@ -175,11 +180,21 @@ namespace MelreRio.PageModels
 								sampleText = "";
 							}
 							await screenshot.Share("Dalsaria.io", sampleText, source);
+							canvas.Dispose();
+							paint.Dispose();
+							typeface.Dispose();
 							bitmap.Dispose();
 							image.Dispose();
+							data.Dispose();
 							stream.Dispose();
-
-							isSharing = false;
+							}
+							finally
+							{
+								// A failed capture or share must not block later taps.
+								isSharing = false;
+								PropertyHasChanged("ScreenshotSuperTitleLeft");
+								PropertyHasChanged("ScreenshotSuperTitleRight");
+							}
 						}
 					}
 				});

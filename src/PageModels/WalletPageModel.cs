@@ -145,8 +145,8 @@ namespace MelreRio.PageModels
 			});
 			MessagingCenter.Subscribe<DalsariaAPI> (this, "Logout", (sender) =>
 				{
-					// Swaps the collection without a change notification.
 					_holdings = new ObservableCollection<HoldingLine>();
+					PropertyHasChanged("Holdings");
 				});
 			
 			MessagingCenter.Subscribe<DalsariaAPI>(this, "LoginFailed", (sender) =>

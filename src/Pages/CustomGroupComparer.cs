@@ -18,6 +18,8 @@ namespace MelreRio.Pages
 			string xValue = Convert.ToString (x.Key);
 			string yValue = Convert.ToString (y.Key);
 
+			if (string.Compare (xValue, yValue) == 0)
+				return 0;
 			if (string.Compare (xValue, yValue) > 0)
 			{
 				// Any direction but Ascending puts larger key text first.
@@ -28,7 +30,6 @@ namespace MelreRio.Pages
 			}
 			else
 			{
-				// Equal key text also lands here, so this never returns 0.
 				if(this.SortDirection != ListSortDirection.Ascending)
 					return 1;
 				else

@@ -143,8 +143,10 @@ namespace MelreRio.Pages
         async void registerClicked(object sender, EventArgs e)
         {
             DalsariaAPI.Instance.showActivityIndicator();
-            // These subscriptions are repeated on every call; they are not removed once the
-            // response arrives.
+            // The handlers of an earlier call are removed first, so each response is handled once.
+            MessagingCenter.Unsubscribe<DalsariaAPI>(this, "Register");
+            MessagingCenter.Unsubscribe<DalsariaAPI, string>(this, "RegistrationFailed");
+            MessagingCenter.Unsubscribe<DalsariaAPI>(this, "Error");
             MessagingCenter.Subscribe<DalsariaAPI>(
             this, "Register", async (msgSender) =>
             {
@@ -170,6 +172,9 @@ namespace MelreRio.Pages
         async void loginClicked(object sender, EventArgs e)
         {
             DalsariaAPI.Instance.showActivityIndicator();
+            MessagingCenter.Unsubscribe<DalsariaAPI>(this, "Login");
+            MessagingCenter.Unsubscribe<DalsariaAPI>(this, "LoginFailed");
+            MessagingCenter.Unsubscribe<DalsariaAPI>(this, "Error");
             MessagingCenter.Subscribe<DalsariaAPI>(
             this, "Login", async (msgSender) =>
             {

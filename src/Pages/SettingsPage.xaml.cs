@@ -118,7 +118,8 @@ namespace MelreRio.Pages
 			var deviceId = Preferences.Get("device_id", "");
 
 			// The indicator shown above is removed only when a "Logout" message arrives from
-			// DalsariaAPI.
+			// DalsariaAPI; the handler of an earlier click is replaced, not added to.
+			MessagingCenter.Unsubscribe<DalsariaAPI>(this, "Logout");
 			MessagingCenter.Subscribe<DalsariaAPI>(this, "Logout", async (msgSender) =>
 			{
 				await DalsariaAPI.Instance.removeActivityIndicator();

@@ -263,7 +263,7 @@ namespace MelreRio.Pages
             string wantKRL2 = string.Format("{0} KRL", DalsariaAPI.Instance.currentPortfolio.Refills[1]);
             string wantKRL3 = string.Format("{0} KRL", DalsariaAPI.Instance.currentPortfolio.Refills[2]);
             string action = await this.DisplayActionSheet("Refill your strategy", "Cancel", null, new string[] { wantKRL, wantKRL2, wantKRL3 });
-            if (action != "Cancel")
+            if (action != null && action != "Cancel")
             {
                 // Call Refuel:
                 if (action == wantKRL)

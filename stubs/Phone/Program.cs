@@ -98,6 +98,14 @@ namespace Phone
                     { dialogs.Remove(s); s.SetResult(rest); return null; }
                     return top == null ? "no alert is open" : "the alert has no button " + rest;
                 }
+                case "dismiss": // a tap outside the open dialog: an alert answers false, a sheet null
+                {
+                    var top = dialogs.LastOrDefault();
+                    if (top == null) return "no alert is open";
+                    dialogs.Remove(top);
+                    if (top is AlertArguments a) a.SetResult(false); else ((ActionSheetArguments)top).SetResult(null);
+                    return null;
+                }
                 case "pull":
                     if (pulls.Count == 0) return "nothing to pull";
                     pulls[0].StartRefreshing();
@@ -107,7 +115,7 @@ namespace Phone
                     app.SendResume();
                     return null;
                 case "quit": return null;
-                default: return "unknown command: " + command + " (tap, type, toggle, answer, pull, resume, quit)";
+                default: return "unknown command: " + command + " (tap, type, toggle, answer, dismiss, pull, resume, quit)";
             }
         });
 

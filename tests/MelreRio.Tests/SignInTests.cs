@@ -92,8 +92,11 @@ namespace MelreRio.Tests
             using (var session = new Session())
             {
                 session.Server.Dispose();
-                var screen = Session.Screens(session.Run(Session.Alice)).Last();
-                Assert.Contains("ALERT Error: An error occured while talking to server", screen);
+                var screens = Session.Screens(session.Run(Session.Alice.Concat(new[] { "answer OK", "tap Login", "answer OK" }).ToArray()));
+                Assert.Contains("ALERT Error: An error occured while talking to server", screens[4]);
+                // A second try still gives one alert.
+                Assert.Contains("ALERT Error: An error occured while talking to server", screens[6]);
+                Assert.DoesNotContain("ALERT", screens[7]);
             }
         }
 

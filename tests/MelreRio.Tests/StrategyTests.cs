@@ -85,12 +85,14 @@ namespace MelreRio.Tests
             using (var session = new Session())
             {
                 var screens = Session.Screens(session.Run(Alice("tap Alpha Scalper", "answer No", "tap 12.50 KRL", "answer Refill",
-                    "answer 100 KRL", "tap 112.50 KRL", "answer Refill", "answer 50 KRL")));
+                    "answer 100 KRL", "tap 112.50 KRL", "answer Refill", "answer 50 KRL", "answer OK", "tap 112.50 KRL", "answer Refill", "dismiss")));
                 Assert.Contains("ALERT Strategy Fuel: You have allocated 12.5 KRL to this strategy. It currently consumes 2.5 KRL per day. It should run for another 5.0 days", screens[7]);
                 Assert.Contains("[10 KRL] [50 KRL] [100 KRL] [Cancel]", screens[8]);
                 Assert.Contains("[8] 112.50 KRL", screens[9]);
                 Assert.Contains("ALERT Error: An error occured while refueling the strategy. Please check your available KRL", screens[12]);
                 Assert.Equal(20.5, session.Server.Krl("alice@example.com"));
+                // A sheet closed without a choice sends nothing and leaves no spinner.
+                Assert.DoesNotContain("Loading...", screens[16]);
             }
         }
 
