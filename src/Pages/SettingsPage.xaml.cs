@@ -28,17 +28,17 @@ namespace MelreRio.Pages
 
 			// Defaults apply on first run: notifications and ascending logs on, keep-logged-in and
 			// dust hiding off.
-			bool callback1 = Preferences.Get("wants_notifications", true);
-			bool callback2 = Preferences.Get("keep_logged_in", false);
-			bool callback3 = Preferences.Get("show_ascending", true);
-			bool callback4 = Preferences.Get("hide_dust", false);
+			bool wantsNotifications = Preferences.Get("wants_notifications", true);
+			bool keepLoggedIn = Preferences.Get("keep_logged_in", false);
+			bool showAscending = Preferences.Get("show_ascending", true);
+			bool hideDust = Preferences.Get("hide_dust", false);
 
 			// Setting IsToggled raises Toggled when the value changes, so this reload runs
 			// Handle_Toggled and can register or unregister push.
-			switchLogin.IsToggled = callback2;
-			switchNotifs.IsToggled = callback1;
-			switchLogs.IsToggled = callback3;
-			switchDust.IsToggled = callback4;
+			switchLogin.IsToggled = keepLoggedIn;
+			switchNotifs.IsToggled = wantsNotifications;
+			switchLogs.IsToggled = showAscending;
+			switchDust.IsToggled = hideDust;
 		}
 
         protected override void OnDisappearing()

@@ -69,35 +69,35 @@ namespace MelreRio.Pages
                 // Otherwise the axis declared in XAML stays in place.
                 if (curStrat.MaxValue > 0.00001)
                 {
-                    NumericalAxis primaryAxis = new NumericalAxis();
-                    primaryAxis.Maximum = curStrat.MaxValue;
-                    primaryAxis.Minimum = curStrat.MinValue;
+                    NumericalAxis secondaryAxis = new NumericalAxis();
+                    secondaryAxis.Maximum = curStrat.MaxValue;
+                    secondaryAxis.Minimum = curStrat.MinValue;
                     // The interval splits the range into four steps. For example, Max 0.0005 and
                     // Min 0.0001 give an interval of 0.0001, with labels at 0.0001, 0.0002,
                     // 0.0003, 0.0004 and 0.0005.
-                    primaryAxis.Interval = (curStrat.MaxValue - curStrat.MinValue) / 4;
-                    primaryAxis.AxisLineStyle.StrokeColor = Color.White;
-                    primaryAxis.LabelStyle = new ChartAxisLabelStyle();
-                    primaryAxis.LabelStyle.LabelFormat = "0.0000000000";
+                    secondaryAxis.Interval = (curStrat.MaxValue - curStrat.MinValue) / 4;
+                    secondaryAxis.AxisLineStyle.StrokeColor = Color.White;
+                    secondaryAxis.LabelStyle = new ChartAxisLabelStyle();
+                    secondaryAxis.LabelStyle.LabelFormat = "0.0000000000";
                     // The ten-decimal format gives the label handler a full-precision string,
                     // which it then shortens to significant digits.
-                    primaryAxis.LabelCreated += Chart_SecondaryAxis_LabelCreated;
+                    secondaryAxis.LabelCreated += Chart_SecondaryAxis_LabelCreated;
                     // An axis title is shown only when a multiplier is in effect, and the title
                     // text depends on whether the pair's quote ends in BTC.
                     if (curStrat.Multiplier > 1)
                     {
                         if (this.strat.Pair.EndsWith("BTC", StringComparison.Ordinal))
                         {
-                            primaryAxis.Title.Text = "Satoshi";
+                            secondaryAxis.Title.Text = "Satoshi";
                         }
                         else
                         {
-                            primaryAxis.Title.Text = "1e-6";
+                            secondaryAxis.Title.Text = "1e-6";
                         }
-                        primaryAxis.Title.TextColor = Color.White;
-                        primaryAxis.Title.FontSize = 10f;
+                        secondaryAxis.Title.TextColor = Color.White;
+                        secondaryAxis.Title.FontSize = 10f;
                     }
-                    Chart.SecondaryAxis = primaryAxis;
+                    Chart.SecondaryAxis = secondaryAxis;
                 }
                 // Show graph:
                 Chart.IsVisible = true;
