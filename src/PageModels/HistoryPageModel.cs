@@ -15,7 +15,7 @@ namespace MelreRio.PageModels
 			MessagingCenter.Subscribe<HistoryPage> (this, "didSelectHistoricalStrategy", async (sender) => {
 				await DalsariaAPI.Instance.currentStrategy.getRunCharData();
 				await Task.Delay(500);
-				await CoreMethods.PushPageModel<StrategyDetailPageModel>((DalsariaAPI.Instance.currentStrategy as Strategy));
+				await CoreMethods.PushPageModel<StrategyDetailPageModel>(DalsariaAPI.Instance.currentStrategy);
 			});
 		}
 	}

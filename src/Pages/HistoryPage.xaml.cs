@@ -141,7 +141,6 @@ namespace MelreRio.Pages
         private void PullToRefreshStrats_Pulling(object sender, PullingEventArgs args)
         {
             args.Cancel = false;
-            var val = args.Progress;
         }
 
         private async void PullToRefreshStrats_Refreshing(object sender, System.EventArgs args)

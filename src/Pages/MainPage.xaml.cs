@@ -176,7 +176,6 @@ namespace MelreRio.Pages
         private void PullToRefreshStrats_Pulling(object sender, PullingEventArgs args)
         {
             args.Cancel = false;
-            double progress = args.Progress;
         }
 
 
